@@ -40,12 +40,12 @@ namespace AppServer
         }
 
         /// <summary>
-        /// Joins the arguments into one text, arrays flattened, since an object[] can't travel as
-        /// object under Mono.
+        /// Joins the arguments into one text, arrays flattened and null shown as "null", since an
+        /// object[] can't travel as object under Mono.
         /// </summary>
         static string Texto(params object[] valores)
         {
-            return string.Join(",", valores.Select(v => v is object[] ? Texto((object[])v) : Convert.ToString(v)));
+            return string.Join(",", valores.Select(v => v == null ? "null" : v is object[] ? Texto((object[])v) : Convert.ToString(v)));
         }
 
         void Sesion(string proveedor = null)
