@@ -9,7 +9,7 @@ namespace Example
     {
         static string Texto(object valor)
         {
-            return valor is object[] ? "{" + string.Join(",", Array.ConvertAll((object[])valor, Texto)) + "}" : Convert.ToString(valor);
+            return valor is DBNull ? "DBNull" : valor is object[] ? "{" + string.Join(",", Array.ConvertAll((object[])valor, Texto)) + "}" : Convert.ToString(valor);
         }
 
         static void Main(string[] args)
@@ -26,7 +26,7 @@ namespace Example
                 parametros = new object[] { "1001", 5 };
                 Console.WriteLine("AS_GetRecords: " + Texto(kn.AS_GetRecords("dspEmpleados", 10, out n, 0, "SELECT * FROM EMPLEADOS", ref parametros, ref owner)) + " RecsOut=" + n);
                 object paquete = new byte[] { 1, 2, 3 };
-                Console.WriteLine("AS_ApplyUpdates: " + (kn.AS_ApplyUpdates("dspEmpleados", paquete, -1, out n, ref owner) is DBNull ? "DBNull" : "?") + " ErrorCount=" + n + " OwnerData=" + ((byte[])owner).Length + " bytes");
+                Console.WriteLine("AS_ApplyUpdates: " + Texto(kn.AS_ApplyUpdates("dspEmpleados", paquete, -1, out n, ref owner)) + " ErrorCount=" + n + " OwnerData=" + ((byte[])owner).Length + " bytes");
                 owner = null;
                 Console.WriteLine("AS_DataRequest: " + Texto(kn.AS_DataRequest("dspCargos", new object[] { "GERENTE", 2 })));
                 Console.WriteLine("AS_GetParams: " + Texto(kn.AS_GetParams("dspCargos", ref owner)));
