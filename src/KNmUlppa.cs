@@ -77,7 +77,12 @@ namespace KNmUlppaBD
             g_valueA = valueA;
             g_valueB = valueB;
             // Each call replaces the channel used by every forwarded method.
+            IAppServerWcf anterior = com;
             com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
+            // The replaced channel, often a dropped one, is aborted so that its session and
+            // connection are released; Close could wait on a connection that is gone.
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
