@@ -14,7 +14,7 @@ namespace KNmUlppaBD
     [Guid("9BE2A9AB-2C68-49CC-BB86-198236554569")]
     public interface IKNmUlppa
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string direccion, string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -45,8 +45,8 @@ namespace KNmUlppaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_direccion;
+        string g_servicio;
         public KNmUlppa()
         {
         }
@@ -59,7 +59,7 @@ namespace KNmUlppaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_direccion, g_servicio);
             // Only a result of 1 counts as a rejected login here. ProgramLogin reports its own
             // communication and timeout failures as 0, so those do not throw, and the caller's
             // retry goes ahead on the new channel.
@@ -72,13 +72,13 @@ namespace KNmUlppaBD
         /// Stores the endpoint values so InicializaServer can build the channel again after a
         /// dropped connection.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string direccion, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = direccion;
+            g_servicio = servicio;
             // Each call replaces the channel used by every forwarded method.
             IAppServerWcf anterior = com;
-            com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerWcf>(direccion, servicio).Channel;
             // The replaced channel, often a dropped one, is aborted so that its session and
             // connection are released; Close could wait on a connection that is gone.
             if (anterior != null)
