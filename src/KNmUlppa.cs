@@ -40,7 +40,7 @@ namespace KNmUlppaBD
         /// Appended after the exception type name when a connection or timeout failure is reported
         /// to the COM caller without a retry.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";        
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";        
         private IAppServerWcf com;
         private object g_data_in;
         private object g_data_out;
@@ -212,7 +212,7 @@ namespace KNmUlppaBD
             {
                 // The message is the exception type name followed by the inactivity text; the
                 // original exception message is not included.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                    
@@ -238,7 +238,7 @@ namespace KNmUlppaBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                    
@@ -263,7 +263,7 @@ namespace KNmUlppaBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -287,7 +287,7 @@ namespace KNmUlppaBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -313,7 +313,7 @@ namespace KNmUlppaBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -420,11 +420,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -448,11 +448,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {                    
@@ -472,11 +472,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {                  
@@ -501,11 +501,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -529,11 +529,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
@@ -554,11 +554,11 @@ namespace KNmUlppaBD
             }
             catch (CommunicationException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {                
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {                   
