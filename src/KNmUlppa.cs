@@ -333,7 +333,7 @@ namespace KNmUlppaBD
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
@@ -520,8 +520,7 @@ namespace KNmUlppaBD
                 // Same rule: the argument must be an object[], and a wrong type becomes a
                 // COMException.
                 object[] PParamsRMT = (object[])pDataIN;
-                int iRes = com.GenerarRMT(PParamsRMT);
-                return iRes;
+                return com.GenerarRMT(PParamsRMT);
             }
             catch (FaultException fex)
             {
@@ -545,8 +544,7 @@ namespace KNmUlppaBD
         {
             try
             {
-                object[] PParamsRMT = (object[])pDataIN;
-                com.AsignaEmpresa(PParamsRMT);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fex)
             {
